@@ -116,7 +116,7 @@ namespace PH_Plugin_Net
 						"<body><h2>The result of your PowerHome formula: </h2>" +
 						"<p>" + WebUtility.HtmlEncode(sParms) + "</p>" +
 						"<h2>Is:</h2>" +
-						"<p>" + ph_formula(ref sParms, 1000) + "</p>" +
+						"<p>" + WebUtility.HtmlEncode(ph_formula(ref sParms, 1000)) + "</p>" +
 						"</body></html>";
 			}
 			else

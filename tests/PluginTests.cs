@@ -31,6 +31,7 @@ public class PluginTests
 
 	[Theory]
 	[InlineData("formula", "1<2", "<p>1&lt;2</p>", "<p>True</p>")]
+	[InlineData("formula", "'a<b'", "<p>&#39;a&lt;b&#39;</p>", "<p>a&lt;b</p>")]
 	[InlineData("<b>", "", "&lt;b&gt; <h2>is not supported.", "")]
 	public void WebPageHoldsTheEncodedRequest(string action, string parms, string first, string second)
 	{
